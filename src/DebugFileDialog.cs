@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class DebugFileDialog
+	{
+	public enum OpenDialogType
+		{
+		Image,
+		ImageVideo,
+		Video,
+		Song
+		}
+
+	public static string OpenDialog(OpenDialogType type)
+		{
+		// Always returns an empty string, whatever type is asked for.
+		return string.Empty;
+		}
+	}
