@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Unity.Notifications.Android;
 using DeadMosquito.AndroidGoodies;
-using DeadMosquito.AndroidGoodies.Internal;
 
 public class AboutPanel: MonoBehaviour
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
-using EasyMobile;
 using UnityEngine.Advertisements;
 using DeadMosquito.AndroidGoodies;
-using SimpleJSON;
 using System;
 
 class AdData

@@ -259,7 +259,7 @@ public class LightData {
             l.intensity = Mathf.Clamp(lightIntensity * distanceMult, 0.5f, 1.7f);
 		} else if (lightType == LightType.Directional && l.type == LightType.Point) {
             // Scale the intensity by the distance of the light from the origin, with a lower bound.
-            float normMagnitude = Mathf.Min(l.transform.position.magnitude, 0.1f) / 4;
+            float normMagnitude = Mathf.Max(l.transform.position.magnitude, 0.1f) / 4;
             l.intensity = Mathf.Max(0.5f, lightIntensity * normMagnitude);
 		} else {
             Debug.LogError("Unsupported light types: (lightType=" + lightType + ", l.type=" + l.type);

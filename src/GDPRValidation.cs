@@ -15,7 +15,7 @@ public class GDPRResponse
 
 public static class GDPRValidation
 {
-    private static string baseUrl =
+    public static string baseUrl =
         "https://adservice.google.com/getconfig/pubvendors";
 
     private static string platform = "android";

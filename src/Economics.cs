@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public static class Economics {
+	public enum Mode {
+		None,
+		Coins,
+		CoinsAndEnergy
+	}
+
+	public static Mode EconomicsMode { get { return (Mode)RemoteSettings.GetInt("ECONOMICS_MODE", 0); } }
+}

@@ -1,0 +1,12 @@
+public enum SpecialEffect {
+	None
+}
+
+public enum FlipProtectionLevel {
+	None
+}
+
+public enum RenderQuality {
+	Low,
+	High
+}

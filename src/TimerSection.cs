@@ -1,0 +1,6 @@
+public enum TimerSection {
+	Menu,
+	Create,
+	Play,
+	Quest
+}

@@ -1,0 +1,14 @@
+// Stand-in for Unity Analytics (UnityEngine.Analytics): a custom event is logged, not sent.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Analytics {
+	public enum AnalyticsResult { Ok }
+
+	public static class Analytics {
+		public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData) {
+			Debug.Log("Analytics event " + customEventName + ": " + string.Join(", ", eventData.Select(p => p.Key + "=" + p.Value)));
+			return AnalyticsResult.Ok;
+		}
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The example's scene, built once: the engine's and the singletons' state is static, as in one
+// play session.
+public class SceneFixture {
+	public static readonly string Root = FindRoot();
+	public readonly List<(string text, LogType type)> Logs = new List<(string, LogType)>();
+
+	public SceneFixture() {
+		Application.dataPath = Path.Combine(Root, "Assets");
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "slime-tests-" + Guid.NewGuid());
+		Application.logMessageReceived += (text, stack, type) => Logs.Add((text, type));
+		Example.BuildScene();
+		Example.RunFrames(Example.FramesPerLine);
+	}
+
+	static string FindRoot() {
+		string dir = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "Assets"))) dir = Path.GetDirectoryName(dir);
+		return dir;
+	}
+
+	public static GameObject Get(string name) { return Example.Objects[name]; }
+}
+
+[CollectionDefinition("Scene")]
+public class SceneCollection : ICollectionFixture<SceneFixture> { }
