@@ -511,7 +511,8 @@ public class AdManager : MonoBehaviour {
 		isPlayingAd = true;
 		// TrackId is read before the fade to silence, so the music playing before the ad is
 		// restored afterwards.
-		net.Show (type, (ShowResult res) => { HandleAdResult(flow, res, net, actionOk, actionError, actionSkip, MusicManager.Instance.TrackId); } );
+		string musicTrackId = MusicManager.Instance.TrackId;
+		net.Show (type, (ShowResult res) => { HandleAdResult(flow, res, net, actionOk, actionError, actionSkip, musicTrackId); } );
 		AdShowEvent(flow, net);
 		// Setting lastAdTime restarts the AD_DELAY_MINUTES cooldown that IsAdAllowed checks for
 		// interstitials.

@@ -61,7 +61,6 @@ public class Slimer : MonoBehaviour {
 	public List<RectTransform> panels = new List<RectTransform>();
 
 	public DateTime firstRunTime;
-	private string firstRunVersion;
 	private readonly List<ChildSlime> children = new List<ChildSlime>();
 
 	/// <summary>
@@ -78,7 +77,6 @@ public class Slimer : MonoBehaviour {
 			PlayerPrefs.SetString(FIRST_RUN_VERSION_KEYNAME, Application.version);
 		}
 		firstRunTime = GameUtils.GetPrefsDate(FIRST_RUN_TIME_KEYNAME, DateTime.UtcNow);
-		firstRunVersion = PlayerPrefs.GetString(FIRST_RUN_VERSION_KEYNAME, Application.version);
 	}
 
 	void OnApplicationPause(bool pauseStatus) {
@@ -97,7 +95,7 @@ public class Slimer : MonoBehaviour {
 	}
 
 	public bool IsFirstVersionBefore(string version) {
-		return new Version(firstRunVersion) < new Version(version);
+		return new Version(PlayerPrefs.GetString(FIRST_RUN_VERSION_KEYNAME, Application.version)) < new Version(version);
 	}
 
 	public static string CreateSlimeUUID() {

@@ -62,13 +62,13 @@ namespace UnityEngine.Purchasing {
 				});
 			}
 
-			// Reports every non-consumable this store has sold.
+			// Reports every non-consumable this store has sold; unpaid, it finds nothing.
 			public void RestoreTransactions(Action<bool> callback) {
 				MonoBehaviour.nextFrame.Add(() => {
 					foreach (string id in owned) {
-						if (products.ContainsKey(id)) listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = products[id] });
+						if (testPays && products.ContainsKey(id)) listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = products[id] });
 					}
-					callback(true);
+					callback(testPays);
 				});
 			}
 		}
