@@ -32,7 +32,7 @@ namespace Velvero {
 			foreach (RectTransform item in items) Destroy(item.gameObject);
 			items.Clear();
 			indices.Clear();
-			int count = Mathf.Min(totalItemCount, (int)(viewportSize / itemSize) + 2);
+			int count = Mathf.Min(totalItemCount, (int)System.Math.Ceiling(viewportSize / itemSize) + 1);
 			Vector2 size = contentRect.sizeDelta;
 			float length = itemSize * totalItemCount;
 			contentRect.sizeDelta = direction == Direction.Vertical ? new Vector2(size.x, length) : new Vector2(length, size.y);
@@ -58,7 +58,8 @@ namespace Velvero {
 
 		// Copies whose index left the visible range move to the other end and show a new index.
 		void Refresh() {
-			int first = Mathf.Clamp((int)(contentAnchoredPosition / itemSize), 0, Mathf.Max(0, totalItemCount - items.Count));
+			// The content's anchored position goes negative as the view scrolls forward.
+			int first = Mathf.Clamp((int)(-contentAnchoredPosition / itemSize), 0, Mathf.Max(0, totalItemCount - items.Count));
 			if (first == firstIndex) return;
 			firstIndex = first;
 			var free = new Queue<int>();
