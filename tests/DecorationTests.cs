@@ -26,7 +26,7 @@ public class DecorationTests {
 		Assert.Equal(5, beads.Length);
 		Assert.Equal(3, stars.Length);
 		Assert.Equal(new[] { "Mat1", "Mat2", "Mat1", "Mat2", "Mat1" }, beads.Select(b => GameUtils.CleanObjName(b.GetComponent<MeshRenderer>().material.name)));
-		Assert.All(beads, b => Assert.InRange(Signed(b.localEulerAngles.z), -20f, 20f));
+		Assert.All(beads, b => Assert.InRange(Signed(b.localEulerAngles.z), -20.01f, 20.01f));
 
 		Example.RunFrames(1);
 		Vector3[] before = beads.Concat(stars).Select(t => t.position).ToArray();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +12,7 @@ using Xunit;
 public class SceneFixture {
 	public static readonly string Root = FindRoot();
 	public readonly List<(string text, LogType type)> Logs = new List<(string, LogType)>();
+	public readonly int StartErrors;
 
 	public SceneFixture() {
 		Application.dataPath = Path.Combine(Root, "Assets");
@@ -18,6 +20,7 @@ public class SceneFixture {
 		Application.logMessageReceived += (text, stack, type) => Logs.Add((text, type));
 		Example.BuildScene();
 		Example.RunFrames(Example.FramesPerLine);
+		StartErrors = Logs.Count(l => l.type == LogType.Error || l.type == LogType.Exception);
 	}
 
 	static string FindRoot() {

@@ -48,7 +48,10 @@ public class ServiceTests {
 
 	// Stands in for the ad service on this machine.
 	static (bool, string) CheckAgainst(HttpStatusCode status, string body, Action<string> query) {
-		int port = new System.Random().Next(20000, 40000);
+		var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
 		var listener = new HttpListener();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();

@@ -9,6 +9,7 @@ public class StartTests {
 
 	[Fact]
 	public void SceneStartsWithEveryManagerAwakeAndNoError() {
+		int seen = scene.Logs.Count;
 		Example.RunFrames(10);
 
 		Assert.NotNull(AudioManager.Instance);
@@ -20,6 +21,7 @@ public class StartTests {
 		Assert.NotNull(AdManager.Instance);
 		Assert.NotNull(Slimer.Instance);
 		Assert.Contains("VersionNumber: Version: 3.80", Example.ActiveTexts());
-		Assert.DoesNotContain(scene.Logs, l => l.type == LogType.Error || l.type == LogType.Exception);
+		Assert.Equal(0, scene.StartErrors);
+		Assert.DoesNotContain(scene.Logs.Skip(seen), l => l.type == LogType.Error || l.type == LogType.Exception);
 	}
 }
