@@ -86,9 +86,6 @@ public class Slimer : MonoBehaviour {
 	}
 
 	void Update() {
-		if (vertices == null) {
-			return;
-		}
 		foreach (ChildSlime child in children) {
 			child.Update(vertices);
 		}

@@ -91,12 +91,18 @@ namespace UnityEngine {
 		public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
 
 		public T GetComponentInChildren<T>() {
-			if (!activeInHierarchy) return default(T);
-			T found = GetComponent<T>();
-			foreach (Transform child in transform) {
-				if (found == null) found = child.gameObject.GetComponentInChildren<T>();
-			}
-			return found;
+			return activeInHierarchy ? ActiveInTree<T>().FirstOrDefault() : default(T);
+		}
+
+		// The components of type T in this object and its active children, depth first.
+		IEnumerable<T> ActiveInTree<T>() {
+			if (!active) return Enumerable.Empty<T>();
+			return components.OfType<T>().Concat(transform.children.ToArray().SelectMany(c => c.gameObject.ActiveInTree<T>()));
+		}
+
+		// The same over every object of the scene, taken at once.
+		internal static List<T> ActiveInScene<T>() {
+			return roots.ToArray().SelectMany(r => r.ActiveInTree<T>()).ToList();
 		}
 
 		public void SetActive(bool value) {
@@ -133,17 +139,7 @@ namespace UnityEngine {
 		}
 
 		public static GameObject Find(string name) {
-			return roots.ToArray().Select(r => FindActive(r, name)).FirstOrDefault(g => g != null);
-		}
-
-		static GameObject FindActive(GameObject go, string name) {
-			if (!go.activeSelf) return null;
-			if (go.name == name) return go;
-			foreach (Transform child in go.transform) {
-				GameObject found = FindActive(child.gameObject, name);
-				if (found != null) return found;
-			}
-			return null;
+			return ActiveInScene<Transform>().FirstOrDefault(t => t.name == name)?.gameObject;
 		}
 
 		internal void DestroyNow() {
@@ -279,24 +275,12 @@ namespace UnityEngine {
 			return c;
 		}
 
-		static List<MonoBehaviour> Live() {
-			var list = new List<MonoBehaviour>();
-			foreach (GameObject root in GameObject.roots.ToArray()) Collect(root, list);
-			return list;
-		}
-
-		static void Collect(GameObject go, List<MonoBehaviour> list) {
-			if (!go.activeSelf) return;
-			list.AddRange(go.components.OfType<MonoBehaviour>());
-			foreach (Transform child in go.transform) Collect(child.gameObject, list);
-		}
-
 		// One frame: actions due now, first-frame messages, Update, LateUpdate, coroutines, then time.
 		internal static void RunFrame() {
 			Action[] due = nextFrame.ToArray();
 			nextFrame.Clear();
 			foreach (Action a in due) a();
-			foreach (MonoBehaviour m in Live()) {
+			foreach (MonoBehaviour m in GameObject.ActiveInScene<MonoBehaviour>()) {
 				if (m.isLive && !m.started) {
 					m.started = true;
 					m.Send("OnApplicationPause", false);
@@ -304,7 +288,7 @@ namespace UnityEngine {
 				}
 			}
 			foreach (string message in new[] { "Update", "LateUpdate" }) {
-				foreach (MonoBehaviour m in Live()) {
+				foreach (MonoBehaviour m in GameObject.ActiveInScene<MonoBehaviour>()) {
 					if (m.isLive && m.started) m.Send(message);
 				}
 			}

@@ -122,19 +122,12 @@ namespace UnityEngine {
 	public sealed class Canvas : Behaviour {
 		// Horizontal layout groups size themselves to their active children and spacing.
 		public static void ForceUpdateCanvases() {
-			foreach (GameObject root in GameObject.roots.ToArray()) {
-				foreach (HorizontalLayoutGroup g in All<HorizontalLayoutGroup>(root)) {
-					var rt = (RectTransform)g.transform;
-					var active = rt.children.Where(c => c.gameObject.activeSelf).Cast<RectTransform>().ToList();
-					float width = active.Sum(c => c.rect.width) + g.spacing * Math.Max(0, active.Count - 1);
-					rt.sizeDelta = new Vector2(width, rt.sizeDelta.y);
-				}
+			foreach (HorizontalLayoutGroup g in GameObject.ActiveInScene<HorizontalLayoutGroup>()) {
+				var rt = (RectTransform)g.transform;
+				var active = rt.children.Where(c => c.gameObject.activeSelf).Cast<RectTransform>().ToList();
+				float width = active.Sum(c => c.rect.width) + g.spacing * Math.Max(0, active.Count - 1);
+				rt.sizeDelta = new Vector2(width, rt.sizeDelta.y);
 			}
-		}
-
-		static IEnumerable<T> All<T>(GameObject go) {
-			if (!go.activeSelf) return Enumerable.Empty<T>();
-			return go.components.OfType<T>().Concat(go.transform.children.SelectMany(c => All<T>(c.gameObject)));
 		}
 	}
 }
