@@ -77,6 +77,7 @@ public class Slimer : MonoBehaviour {
 			PlayerPrefs.SetString(FIRST_RUN_VERSION_KEYNAME, Application.version);
 		}
 		firstRunTime = GameUtils.GetPrefsDate(FIRST_RUN_TIME_KEYNAME, DateTime.UtcNow);
+		System.IO.Directory.CreateDirectory(SlimeStorage.GetPersistentFilePath());
 	}
 
 	void OnApplicationPause(bool pauseStatus) {

@@ -21,6 +21,8 @@ public class SceneFixture {
 		Example.BuildScene();
 		Example.RunFrames(Example.FramesPerLine);
 		StartErrors = Logs.Count(l => l.type == LogType.Error || l.type == LogType.Exception);
+		// The scene's own slime, saved on this fresh install before any test loads another into it.
+		SlimeStorage.Save(SlimeStorage.GetPersistentFname("mine"), Slimer.Instance);
 	}
 
 	static string FindRoot() {

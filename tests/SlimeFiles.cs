@@ -18,7 +18,6 @@ public static class SlimeFiles {
 			File.WriteAllBytes(Path.Combine(data, "Resources", asset), new byte[0]);
 		}
 		Application.dataPath = data;
-		Directory.CreateDirectory(SlimeStorage.GetPersistentFilePath());
 		Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "Slimes"));
 	}
 

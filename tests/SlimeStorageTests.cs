@@ -56,6 +56,17 @@ public class SlimeStorageTests {
 	}
 
 	[Fact]
+	public void TheScenesOwnSlimeLoadsBackWithItsArtAndSavesAgain() {
+		Application.dataPath = Path.Combine(SceneFixture.Root, "Assets");
+		SlimeStorage.Load("mine", Target);
+		Assert.Equal("SlimeMat", GameUtils.CleanObjName(Target.GetComponent<MeshRenderer>().material.name));
+		Assert.Equal(new[] { "SlimeMove", "SlimeStart", "SlimeStop" },
+			new[] { Target.audioSlimeMove, Target.audioSlimeStart, Target.audioSlimeStop }.Select(a => a.clip.name));
+		SlimeStorage.Save(SlimeStorage.GetPersistentFname("mine"), Target);
+		SlimeStorage.CreateSlimeFromBase64Compressed(SlimeStorage.GetBase64CompressedSlimeData("mine"), Target);
+	}
+
+	[Fact]
 	public void LightTypesConvertByDistance() {
 		SavedSource("light");
 		SlimeStorage.Load("light", Target);

@@ -157,7 +157,7 @@ namespace UnityEngine {
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
-		// <dataPath>/Resources/<path>.<ext>; missing art comes back as a blank placeholder.
+		// <dataPath>/Resources/<path>.<ext>; null when no such file, as in the engine.
 		static Object Load(string path, Type type) {
 			string dir = Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path));
 			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
