@@ -315,9 +315,9 @@ public class AdManager : MonoBehaviour {
 		}
 		Debug.Log(">>>>>>>>>>>> TotalMinutes: " + (now - lastTime).TotalMinutes);
 		// Rewarded ads work like a bucket of AD_REWARDED_PER_PERIOD slots spread over the period.
-		// With 20 minutes and 2 per period, the spacing is 10 minutes. The comparison is strict,
-		// so exactly 10 minutes since lastTime is not enough.
-		if ((now - lastTime).TotalMinutes > (AD_REWARDED_PERIOD_MINUTES / AD_REWARDED_PER_PERIOD)) {
+		// With 20 minutes and 2 per period, the spacing is 10 minutes, and exactly 10 minutes
+		// since lastTime is enough.
+		if ((now - lastTime).TotalMinutes >= (AD_REWARDED_PERIOD_MINUTES / AD_REWARDED_PER_PERIOD)) {
 			if (modifyCounters) {
 				// Moving lastTime forward by one spacing, not setting it to now, uses up exactly
 				// one slot and keeps any slots still banked.

@@ -118,9 +118,14 @@ public class AdTests {
 		Assert.True(Ads.IsAvailable(AdFlow.Guess));
 
 		RemoteSettings.SetValue("AD_REWARDED_PER_PERIOD", 0);
-		Ads.RemoteSettingsUpdated();
+		RemoteSettings.ForceUpdate();
 		Assert.True(Logged("AD_REWARDED_PER_PERIOD can't be 0.  Changed to 1."));
 		Assert.Contains(scene.Logs, l => l.text.StartsWith("Analytics event AdSettings:") && l.text.Contains("AD_REWARDED_PER_PERIOD=1,"));
+		// One per period: the first plays, the next waits the whole period.
+		PlayerPrefs.DeleteKey("AdRewardedLastTime");
+		Assert.Equal("TF", Pattern(AdFlow.BuySlime, AdFlow.BuySlime));
+		GameUtils.SetPrefsDate("AdRewardedLastTime", DateTime.UtcNow.AddMinutes(-20));
+		Assert.Equal("T", Pattern(AdFlow.BuySlime));
 	}
 
 	[Fact]
