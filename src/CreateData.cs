@@ -17,10 +17,11 @@ public class CreateData : MonoBehaviour {
 	public Dictionary<string, CreateElementDeco> allDecos;
 	public Dictionary<string, CreateElementDecoColor> allDecoColors;
 
-	public static CreateData Instance { get; private set; }
+	private static CreateData instance;
+	public static CreateData Instance { get { return instance; } }
 
 	void Awake() {
-		Instance = this;
+		instance = this;
 		allProtos = protos.ToDictionary(e => e.name);
 		allProtoColors = protoColors.ToDictionary(e => e.name);
 		allDecos = decos.ToDictionary(e => e.name);

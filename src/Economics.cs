@@ -3,8 +3,7 @@ using UnityEngine;
 public static class Economics {
 	public enum Mode {
 		None,
-		Coins,
-		CoinsAndEnergy
+		Coins
 	}
 
 	public static Mode EconomicsMode { get { return (Mode)RemoteSettings.GetInt("ECONOMICS_MODE", 0); } }

@@ -17,7 +17,8 @@ public class IAPManager : MonoBehaviour, IStoreListener {
 		{ "com.ixtetec.slime.test50shekels", 50 },
 	};
 
-	public static IAPManager Instance { get; private set; }
+	private static IAPManager instance;
+	public static IAPManager Instance { get { return instance; } }
 
 	/// <summary>
 	/// Raised with the product id after a purchase, and with null after a restore or a clear.
@@ -27,7 +28,7 @@ public class IAPManager : MonoBehaviour, IStoreListener {
 	private IStoreController controller;
 
 	void Awake() {
-		Instance = this;
+		instance = this;
 		var builder = new ConfigurationBuilder();
 		builder.AddProduct(NO_ADS_PRODUCT, ProductType.NonConsumable);
 		foreach (string id in coinProducts.Keys) {

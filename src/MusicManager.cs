@@ -5,7 +5,8 @@ using UnityEngine;
 public class MusicManager : MonoBehaviour {
 	public List<Track> tracks = new List<Track>();
 
-	public static MusicManager Instance { get; private set; }
+	private static MusicManager instance;
+	public static MusicManager Instance { get { return instance; } }
 
 	/// <summary>
 	/// The id of the track playing, "" for none.
@@ -15,7 +16,7 @@ public class MusicManager : MonoBehaviour {
 	private int fadeCount;
 
 	void Awake() {
-		Instance = this;
+		instance = this;
 		foreach (Track track in tracks) {
 			track.audioSource = gameObject.AddComponent<AudioSource>();
 			track.audioSource.clip = track.clip;
@@ -40,11 +41,15 @@ public class MusicManager : MonoBehaviour {
 		while (Time.time < start) {
 			yield return null;
 		}
+		if (fade != fadeCount) {
+			yield break;
+		}
 		if (target != null && !target.audioSource.isPlaying) {
 			target.audioSource.Play();
 		}
 		var from = tracks.ConvertAll(t => t.audioSource.volume);
-		for (float t = 0; fade == fadeCount; t += Time.deltaTime) {
+		float t = 0;
+		while (fade == fadeCount) {
 			float part = seconds > 0 ? t / seconds : 1f;
 			for (int i = 0; i < tracks.Count; i++) {
 				tracks[i].audioSource.volume = Mathf.Lerp(from[i], tracks[i] == target ? tracks[i].startVolume : 0f, part);
@@ -58,6 +63,7 @@ public class MusicManager : MonoBehaviour {
 				yield break;
 			}
 			yield return null;
+			t += Time.deltaTime;
 		}
 	}
 }

@@ -3,10 +3,11 @@ using UnityEngine;
 public class QuestManager : MonoBehaviour {
 	private const string QUEST_LEVEL_KEYNAME = "QuestLevel";
 
-	public static QuestManager Instance { get; private set; }
+	private static QuestManager instance;
+	public static QuestManager Instance { get { return instance; } }
 
 	void Awake() {
-		Instance = this;
+		instance = this;
 	}
 
 	/// <summary>

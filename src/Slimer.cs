@@ -11,7 +11,8 @@ public class Slimer : MonoBehaviour {
 	private const string FIRST_RUN_TIME_KEYNAME = "firstRunTime";
 	private const string FIRST_RUN_VERSION_KEYNAME = "firstRunVersion";
 
-	public static Slimer Instance { get; private set; }
+	private static Slimer instance;
+	public static Slimer Instance { get { return instance; } }
 	public static RenderQuality renderQuality = RenderQuality.High;
 
 	public string slimeUUID = string.Empty;
@@ -71,7 +72,7 @@ public class Slimer : MonoBehaviour {
 	}
 
 	void Awake() {
-		Instance = this;
+		instance = this;
 		if (!PlayerPrefs.HasKey(FIRST_RUN_TIME_KEYNAME)) {
 			GameUtils.SetPrefsDate(FIRST_RUN_TIME_KEYNAME, DateTime.UtcNow);
 			PlayerPrefs.SetString(FIRST_RUN_VERSION_KEYNAME, Application.version);

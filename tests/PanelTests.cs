@@ -20,12 +20,13 @@ public class PanelTests {
 	[Fact]
 	public void AboutPanelShowsVersionAndInstagram() {
 		Type("AboutPanel off");
+		RemoteSettings.SetValue("INSTAGRAM_LINK", "test.profile");
 		Type("AboutPanel on");
 		Assert.Equal("Version: 3.80", TextOf("VersionNumber"));
 		Assert.True(SceneFixture.Get("InstagramLink").activeSelf);
 		scene.Logs.Clear();
 		Type("AboutPanel OpenInstagram");
-		Assert.Equal(new[] { "Opening Instagram profile: superslimesimulator", "Analytics event GotoInstagram: " }, scene.Logs.Select(l => l.text));
+		Assert.Equal(new[] { "Opening Instagram profile: test.profile", "Analytics event GotoInstagram: " }, scene.Logs.Select(l => l.text));
 
 		RemoteSettings.SetValue("INSTAGRAM_LINK", "x");
 		Type("AboutPanel off");

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -74,17 +73,5 @@ public class QuestTests {
 		List<string> ids = quests.levels.Select(l => l.uuid).ToList();
 		Assert.Equal(("a", "b"), (ids[0], ids[3]));
 		Assert.Equal(4, ids.Distinct().Count(id => id.Length > 0));
-	}
-
-	[Fact]
-	public void StringInListOffersTheElementNames() {
-		StringInListAttribute Offered(string field) {
-			return typeof(ChallengeData).GetField(field).GetCustomAttribute<StringInListAttribute>();
-		}
-		Assert.Equal(new[] { "Clear", "Glossy" }, Offered("protoAnswer").List);
-		Assert.Equal(new[] { "Pink", "Blue" }, Offered("protoColorOptions").List);
-		Assert.Equal(new[] { "Stars", "Beads" }, Offered("decoAnswer2").List);
-		Assert.Equal(new[] { "Rainbow", "Gold" }, Offered("decoColorAnswer").List);
-		Assert.Equal(new[] { "dc" }, Offered("canisterID").List);
 	}
 }

@@ -83,7 +83,9 @@ public class ServiceTests {
 		Assert.Equal((true, ""), CheckAgainst(HttpStatusCode.OK, "{\"is_request_in_eea_or_unknown\":true}", q => asked = q));
 		Assert.Contains("plat=android", asked);
 		Assert.Contains("pubs=pub-123", asked);
-		Assert.Equal((false, ""), CheckAgainst(HttpStatusCode.OK, "{\"is_request_in_eea_or_unknown\":false}", q => { }));
+		(bool inEea, string error) = CheckAgainst(HttpStatusCode.OK, "not json", q => { });
+		Assert.False(inEea);
+		Assert.NotEmpty(error);
 		Assert.Equal((false, "HTTP/1.1 500 Internal Server Error"), CheckAgainst(HttpStatusCode.InternalServerError, "", q => { }));
 		Assert.Equal((false, "Cannot connect to destination host"), CheckAgainst(0, "", q => { }));
 	}

@@ -89,5 +89,10 @@ public class SoundTests {
 		music.FadeTo("", 0, 0.5f);
 		Example.RunFrames(32);
 		Assert.Equal(" 0,0", State());
+		// A delayed fade that a later one replaced does not start its track.
+		music.FadeTo("Menu", 1, 0.5f);
+		music.FadeTo("", 0, 0.5f);
+		Example.RunFrames(62);
+		Assert.False(music.tracks[0].audioSource.isPlaying);
 	}
 }

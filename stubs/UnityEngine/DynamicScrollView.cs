@@ -11,7 +11,7 @@ namespace Velvero {
 	}
 
 	public abstract class DynamicScrollView : UIBehaviour {
-		public enum Direction { Vertical, Horizontal }
+		public enum Direction { Vertical }
 
 		public int totalItemCount = 99;
 		public RectTransform viewportRect;
@@ -35,7 +35,7 @@ namespace Velvero {
 			int count = Mathf.Min(totalItemCount, (int)System.Math.Ceiling(viewportSize / itemSize) + 1);
 			Vector2 size = contentRect.sizeDelta;
 			float length = itemSize * totalItemCount;
-			contentRect.sizeDelta = direction == Direction.Vertical ? new Vector2(size.x, length) : new Vector2(length, size.y);
+			contentRect.sizeDelta = new Vector2(size.x, length);
 			itemPrototype.gameObject.SetActive(false);
 			for (int i = 0; i < count; i++) {
 				GameObject copy = Instantiate(itemPrototype.gameObject, contentRect);
@@ -71,7 +71,7 @@ namespace Velvero {
 				int i = free.Dequeue();
 				indices[i] = index;
 				float pos = index * itemSize;
-				items[i].anchoredPosition = direction == Direction.Vertical ? new Vector2(0, -pos) : new Vector2(pos, 0);
+				items[i].anchoredPosition = new Vector2(0, -pos);
 				items[i].GetComponent<IDynamicScrollViewItem>()?.onUpdateItem(index);
 			}
 		}

@@ -18,17 +18,9 @@ namespace UnityEngine {
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Object other ? this == other : o == null && destroyed; }
 		public override int GetHashCode() { return base.GetHashCode(); }
-		public static implicit operator bool(Object o) { return o != null; }
 
-		public static void Destroy(Object obj) {
-			if (obj is GameObject go) {
-				go.DestroyNow();
-			} else if (obj is Component c) {
-				c.gameObject.components.Remove(c);
-				c.destroyed = true;
-			} else if (obj != null) {
-				obj.destroyed = true;
-			}
+		public static void Destroy(GameObject obj) {
+			obj.DestroyNow();
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null); }
@@ -49,7 +41,6 @@ namespace UnityEngine {
 		bool active = true;
 
 		public Transform transform { get; private set; }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return active; } }
 		public bool activeInHierarchy {
 			get { return active && (transform.parent == null ? inScene : transform.parent.gameObject.activeInHierarchy); }
@@ -226,22 +217,16 @@ namespace UnityEngine {
 				m.Invoke(this, ps.Length == 0 ? null : new[] { arg ?? (ps[0].HasDefaultValue ? ps[0].DefaultValue : null) });
 			} catch (TargetInvocationException e) {
 				Debug.LogException(e.InnerException);
+			} catch (ArgumentException) {
+				Debug.LogError("Failed to call function " + message + " of class " + type.Name + " on " + name);
 			}
 			return true;
 		}
 	}
 
 	public class Behaviour : Component {
-		bool isEnabled = true;
-		public bool enabled {
-			get { return isEnabled; }
-			set {
-				if (isEnabled == value) return;
-				isEnabled = value;
-				if (awoken && gameObject.activeInHierarchy) Send(value ? "OnEnable" : "OnDisable");
-			}
-		}
-		internal bool isLive { get { return !destroyed && isEnabled && gameObject.activeInHierarchy; } }
+		public bool enabled { get; } = true;
+		internal bool isLive { get { return !destroyed && enabled && gameObject.activeInHierarchy; } }
 	}
 
 	public class YieldInstruction { }
@@ -306,7 +291,7 @@ namespace UnityEngine {
 		public Vector3 localPosition { get; set; } = Vector3.zero;
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
 		public Vector3 localScale { get; set; } = Vector3.one;
-		public Transform parent { get { return parentTransform; } set { SetParent(value); } }
+		public Transform parent { get { return parentTransform; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
@@ -359,7 +344,6 @@ namespace UnityEngine {
 		}
 
 		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
 		// As in the engine, a zero viewing vector leaves the rotation as it was.
 		public void LookAt(Vector3 worldPosition) {
