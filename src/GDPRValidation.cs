@@ -24,7 +24,7 @@ public static class GDPRValidation
     {
         var adMobFullUrl = baseUrl + "?es=2&plat=" + platform + "&v=1.0.5&pubs=" + publisherId;
 
-        UnityWebRequest uwr = UnityWebRequest.Get(adMobFullUrl);
+        using UnityWebRequest uwr = UnityWebRequest.Get(adMobFullUrl);
 
         // Seconds; on expiry the request ends as an error.
         uwr.timeout = 30;

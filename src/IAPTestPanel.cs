@@ -56,6 +56,11 @@ public class IAPTestPanel : MonoBehaviour
     IAPManager.Instance.OnStoreUpdate += UpdateInfo;
   }
 
+  public void OnDestroy()
+  {
+    IAPManager.Instance.OnStoreUpdate -= UpdateInfo;
+  }
+
   /// <summary>
   /// productID is ignored; every update rereads both the no-ads state and the coin balance.
   /// </summary>

@@ -43,13 +43,15 @@ public class QuestData : MonoBehaviour
 			switch (cd.rewardType)
 			{
 				case ChallengeData.RewardType.Proto:
-					// Indexing the dictionary throws if protoAnswer is not a known proto name,
-					// which stops syncing for the remaining levels.
-					CreateData.Instance.allProtos[cd.protoAnswer].questLevelUnlocking = i;
+					// An answer that is not a known name has nothing to unlock; the remaining levels
+					// are still synced.
+					if (CreateData.Instance.allProtos.ContainsKey(cd.protoAnswer))
+						CreateData.Instance.allProtos[cd.protoAnswer].questLevelUnlocking = i;
 					break;
 				
 				case ChallengeData.RewardType.Deco:
-					CreateData.Instance.allDecos[cd.decoAnswer].questLevelUnlocking = i;
+					if (CreateData.Instance.allDecos.ContainsKey(cd.decoAnswer))
+						CreateData.Instance.allDecos[cd.decoAnswer].questLevelUnlocking = i;
 					break;
 			}
 		}
@@ -262,9 +264,8 @@ public class ChallengeData
 			}
 			else 
 			{
-				// Indexing is safe here because the answer is in the options, though an options
-				// entry may still be missing from allDecos and throw.
-				if (CreateData.Instance.allDecos[decoAnswer].childSingleColor && HasDecoColorOptions)
+				// An answer missing from allDecos is already counted above as an invalid deco.
+				if (CreateData.Instance.allDecos.ContainsKey(decoAnswer) && CreateData.Instance.allDecos[decoAnswer].childSingleColor && HasDecoColorOptions)
 				{
 					Debug.LogError(string.Format("Error in Level <{0}> : Deco {1} cannot have deco colors (marked as single color).", levelName, decoAnswer));
 				}
@@ -311,7 +312,7 @@ public class ChallengeData
 			}
 			else 
 			{
-				if (CreateData.Instance.allDecos[decoAnswer2].childSingleColor && HasDecoColorOptions2)
+				if (CreateData.Instance.allDecos.ContainsKey(decoAnswer2) && CreateData.Instance.allDecos[decoAnswer2].childSingleColor && HasDecoColorOptions2)
 				{
 					Debug.LogError(string.Format("Error in Level <{0}> : Deco2 {1} cannot have deco colors (marked as single color).", levelName, decoAnswer2));
 				}

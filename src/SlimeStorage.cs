@@ -235,6 +235,7 @@ public class SlimeStorage
         catch (Exception e)
         {
             Debug.LogException(e);
+            throw;
         }
 
         return version;
@@ -251,7 +252,8 @@ public class SlimeStorage
     private static SlimeData CreateSlimeDataFromBytes(byte[] bytes, string fname)
     {
         SlimeData slimeData = null;
-        var bf = new BinaryFormatter();
+        // Only the types a slime file holds are read, so a file or a shared string builds no other type.
+        var bf = new BinaryFormatter { Binder = new SlimeDataBinder() };
         Stream data = new MemoryStream(bytes);
 
         if (data == null)
@@ -373,4 +375,29 @@ public class SlimeStorage
         }
     }
 
+}
+
+class SlimeDataBinder : SerializationBinder
+{
+    static readonly Type[] slimeTypes = new Type[] {
+        typeof(SlimeData), typeof(MaterialData), typeof(AudioSourceData), typeof(LightData), typeof(DecoElementData),
+        typeof(SerializableColor), typeof(SerializableVector3), typeof(SerializableQuaternion),
+        typeof(SpecialEffect), typeof(FlipProtectionLevel), typeof(LightType)
+    };
+
+    public override Type BindToType(string assemblyName, string typeName)
+    {
+        if (typeName.StartsWith("System.Collections.Generic.List`1[[DecoElementData,"))
+        {
+            return typeof(List<DecoElementData>);
+        }
+        foreach (Type type in slimeTypes)
+        {
+            if (type.FullName == typeName)
+            {
+                return type;
+            }
+        }
+        throw new SerializationException("Unexpected type in slime data: " + typeName);
+    }
 }

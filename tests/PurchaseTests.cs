@@ -46,4 +46,19 @@ public class PurchaseTests {
 			UnityPurchasing.testPays = false;
 		}
 	}
+
+	[Fact]
+	public void ADestroyedPanelNoLongerFollowsTheStore() {
+		GameObject copy = UnityEngine.Object.Instantiate(SceneFixture.Get("IAPTestPanel"), SceneFixture.Get("Canvas").transform);
+		Example.RunFrames(1);
+		Text coins = GameUtils.FindDeepChild(copy, "CoinsLabel").GetComponent<Text>();
+		UnityEngine.Object.Destroy(copy);
+		UnityPurchasing.testPays = true;
+		try {
+			Assert.Equal("Ads 10", Type("IAPTestPanel Buy10"));
+		} finally {
+			UnityPurchasing.testPays = false;
+		}
+		Assert.Equal("0", coins.text);
+	}
 }

@@ -46,6 +46,24 @@ public class QuestTests {
 	}
 
 	[Fact]
+	public void UnknownDecoAnswersAreReportedAndLaterRewardsStillSync() {
+		QuestData quests = Spare();
+		quests.levels = new List<ChallengeData> {
+			new ChallengeData { rewardType = ChallengeData.RewardType.Deco, decoOptions = { "Nope" }, decoAnswer = "Nope", decoOptions2 = { "Nope2" }, decoAnswer2 = "Nope2" },
+			new ChallengeData(),
+			new ChallengeData { rewardType = ChallengeData.RewardType.Deco, decoAnswer = "Stars" },
+		};
+		scene.Logs.Clear();
+		try {
+			quests.Start();
+			Assert.Contains(scene.Logs, l => l.text == "Levels verification ended with 2 errors.");
+			Assert.Equal(2, CreateData.Instance.allDecos["Stars"].questLevelUnlocking);
+		} finally {
+			QuestData.Instance.UpdateCreateRewards();
+		}
+	}
+
+	[Fact]
 	public void BadFilesLeaveTheLevelsAsTheyWere() {
 		QuestData quests = Spare();
 		quests.levels.Add(new ChallengeData { levelName = "Kept" });

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Xunit;
 
@@ -128,12 +129,29 @@ public class SlimeStorageTests {
 		Assert.Equal(uuid, SlimeStorage.GetSlimeData("legacy").slimeUUID);
 	}
 
+	[Serializable]
+	public class Foreign {
+		public static bool built;
+		[OnDeserialized] void Built(StreamingContext context) { built = true; }
+	}
+
 	[Fact]
-	public void UnsupportedVersionsAndHeadersAreRefused() {
+	public void UnsupportedVersionsHeadersAndTypesAreRefused() {
 		SaveAsVersion("future", SlimeFiles.Source(), 2, 5, 0);
 		Assert.Throws<SerializationException>(() => SlimeStorage.GetSlimeData("future"));
 		File.WriteAllBytes(SlimeStorage.GetPersistentFname("junk"), new byte[64]);
-		Assert.Throws<SerializationException>(() => SlimeStorage.GetSlimeData("junk"));
+		Assert.Equal("Illegal CutoutStorage file header", Assert.Throws<IOException>(() => SlimeStorage.GetSlimeData("junk")).Message);
+
+		// A shared string whose data is another serializable type: the type is never built.
+		string path = SlimeStorage.GetPersistentFname("foreign");
+		SlimeStorage.Save(path, SlimeFiles.Source());
+		var file = new MemoryStream();
+		file.Write(File.ReadAllBytes(path), 0, 11);
+		new BinaryFormatter().Serialize(file, new Foreign());
+		File.WriteAllBytes(path, file.ToArray());
+		string shared = SlimeStorage.GetBase64CompressedSlimeData("foreign");
+		Assert.Throws<SerializationException>(() => SlimeStorage.CreateSlimeFromBase64Compressed(shared, Target));
+		Assert.False(Foreign.built);
 	}
 
 	[Fact]

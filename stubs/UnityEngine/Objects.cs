@@ -141,7 +141,10 @@ namespace UnityEngine {
 
 		void MarkDestroyed() {
 			destroyed = true;
-			foreach (Component c in components) c.destroyed = true;
+			foreach (Component c in components) {
+				if (c.awoken) c.Send("OnDestroy");
+				c.destroyed = true;
+			}
 			foreach (Transform child in transform) child.gameObject.MarkDestroyed();
 		}
 

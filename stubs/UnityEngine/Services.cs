@@ -147,7 +147,7 @@ namespace UnityEngine.Networking {
 	}
 
 	// Real HTTP through HttpClient; the error texts follow the engine's.
-	public class UnityWebRequest {
+	public class UnityWebRequest : IDisposable {
 		string url;
 		public int timeout { get; set; }
 		public bool isNetworkError { get; private set; }
@@ -158,6 +158,9 @@ namespace UnityEngine.Networking {
 		public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri }; }
 
 		public UnityWebRequestAsyncOperation SendWebRequest() { return new UnityWebRequestAsyncOperation { task = Send() }; }
+
+		// The engine frees the request's native buffers here; the stand-in holds none past Send.
+		public void Dispose() { }
 
 		async Task Send() {
 			using (var client = new HttpClient()) {
