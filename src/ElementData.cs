@@ -38,7 +38,7 @@ public class MaterialData {
             this.mainTx = mat.mainTexture == null ? string.Empty : mat.mainTexture.name;
             // A texture named "__user" has no resource to reload from, so its pixels are saved;
             // the cast assumes it is a readable Texture2D.
-            if (this.mainTx == "__user") {
+            if (this.mainTx == SlimeStorage.USER_TEXTURE) {
                 var tx = (Texture2D)mat.mainTexture;
                 this.userTexturePng = tx.EncodeToPNG();
 			}
@@ -96,11 +96,11 @@ public class MaterialData {
 
         Texture res = null;
         if (Slimer.renderQuality != RenderQuality.High) {
-            res = Resources.Load<Texture>("Textures-Low/" + txname);
+            res = Resources.Load<Texture>(SlimeStorage.TEXTURE_LOW_PATH + txname);
         }
 
         if (res == null) {
-            res = Resources.Load<Texture>("Textures/"+txname);
+            res = Resources.Load<Texture>(SlimeStorage.TEXTURE_PATH + txname);
         }
 
         if (res == null) {
@@ -195,7 +195,7 @@ public class AudioSourceData {
     /// A missing clip leaves audioSrc.clip null, but pitch and volume are still applied.
     /// </summary>
     public void Apply(AudioSource audioSrc) {
-        audioSrc.clip = Resources.Load<AudioClip>("Audio/" + this.clipName);
+        audioSrc.clip = Resources.Load<AudioClip>(SlimeStorage.AUDIO_PATH + this.clipName);
         if (audioSrc.clip == null) {
             MissingSlimeElementException.throwIfEnabled("Missing AudioClip: " + this.clipName);
 		}
@@ -288,7 +288,7 @@ public class DecoElement {
     public DecoElement(DecoElementData src) {
         this.childObject = null;
         if (src.childObject != string.Empty) {
-            this.childObject = Resources.Load<GameObject>("Meshes/" + src.childObject);
+            this.childObject = Resources.Load<GameObject>(SlimeStorage.MESH_PATH + src.childObject);
             if (this.childObject == null) {
                 MissingSlimeElementException.throwIfEnabled("Missing GameObject: " + src.childObject);
             }
