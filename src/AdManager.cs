@@ -147,24 +147,24 @@ public class AdManager : MonoBehaviour {
 
 	void AdShowEvent(AdFlow flow, IAdNetwork net) {
 		AdType type = FlowToType[flow];
-		string isnName = "AdShow";
+		string eventName = "AdShow";
 		var parameters = new Dictionary<string, object>();
 		parameters.Add("placement", type.ToString());
 		parameters.Add("flow", flow.ToString());
 		parameters.Add("network", net.GetName());
-		Slimer.AnalyticsEvent(isnName, parameters);
+		Slimer.AnalyticsEvent(eventName, parameters);
 	}
 
 	void AdDoneEvent(AdFlow flow, IAdNetwork net, ShowResult result) {
 		AdType type = FlowToType[flow];
 		string network = net == null ? "None" : net.GetName();
-		string isnName = "AdDone";
+		string eventName = "AdDone";
 		var parameters = new Dictionary<string, object>();
 		parameters.Add("result", result.ToString());
 		parameters.Add("placement", type.ToString());
 		parameters.Add("flow", flow.ToString());
 		parameters.Add("network", network);
-		Slimer.AnalyticsEvent(isnName, parameters);
+		Slimer.AnalyticsEvent(eventName, parameters);
 	}
 
 	public static int BannerHeight {
@@ -216,7 +216,7 @@ public class AdManager : MonoBehaviour {
 		AD_CHANGES_BEFORE_FIRST_AD = 3;
 		AD_FUN_BEFORE_FIRST_AD = 2;
 		AD_DELAY_MINUTES = 1.3f;
-		AD_INITIAL_DELAY_MINUTES = 0.33333334f;
+		AD_INITIAL_DELAY_MINUTES = 1f / 3f;
 
 		// After 8 hours since first run, only 1 create or change is needed before the first ad,
 		// and there is no initial delay.
@@ -419,7 +419,7 @@ public class AdManager : MonoBehaviour {
 		if (DEBUG_ADS_FORCE_SHOW) {
 			if (networks[debugNetCounter].IsReady(type)) {
 				readyNet = networks[debugNetCounter];
-			};
+			}
 			debugNetCounter = (debugNetCounter+1) % networks.Count;
 		}
 
@@ -460,11 +460,11 @@ public class AdManager : MonoBehaviour {
 			}
 		}
 		if (readyNet == null && sendFailureEvents) {
-			string isnName = "AdNotReady";
+			string eventName = "AdNotReady";
 			var parameters = new Dictionary<string, object>();
 			parameters.Add("placement", FlowToType[flow].ToString());
 			parameters.Add("flow", flow.ToString());
-			Slimer.AnalyticsEvent(isnName, parameters);
+			Slimer.AnalyticsEvent(eventName, parameters);
 		}
 		return readyNet;
 	}
