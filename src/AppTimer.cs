@@ -21,7 +21,7 @@ public class AppTimer
     {
         timers = new Dictionary<TimerSection, AppTimerData>();
 
-        foreach (TimerSection sec in (TimerSection[])System.Enum.GetValues(typeof(TimerSection)))
+        foreach (TimerSection sec in System.Enum.GetValues(typeof(TimerSection)))
         {
             timers[sec] = new AppTimerData();
         }

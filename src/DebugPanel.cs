@@ -131,8 +131,7 @@ public class DebugPanel : MonoBehaviour
 			totalFPS = 0;
 			frames = 0;
 			
-			System.TimeSpan time = new TimeSpan();
-			time = TimeSpan.FromSeconds(Time.realtimeSinceStartup);
+			TimeSpan time = TimeSpan.FromSeconds(Time.realtimeSinceStartup);
 			// Minutes are not wrapped into hours, so 3725 seconds shows as 62:05.
 			TimeLabel.text = String.Format( "Time: {0}:{1:00}", ((int)time.TotalMinutes), time.Seconds);
 			}
@@ -143,8 +142,8 @@ public class DebugPanel : MonoBehaviour
 		switch (type)
 			{
 			case LogType.Error:
-				// Each entry opens a colour tag that line 273 closes; a type outside these cases
-				// would leave a stray closing tag.
+				// Each entry opens a colour tag that the line after the switch closes; a type outside
+				// these cases would leave a stray closing tag.
 				LogText.text += "<color='#FF0000'>ERROR: ";
 				break;
 
