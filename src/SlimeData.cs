@@ -229,7 +229,7 @@ public class SlimeData {
     // Make sure the data returned from loading the file is sufficient.
     // Fill entry defaults for later versions.
     [OnDeserialized()]
-    internal void OnDeserializingMethod(StreamingContext context) {
+    internal void OnDeserializedMethod(StreamingContext context) {
 
         Debug.Log("SlimeData version: "+SlimeStorage.VerToStr(version, '.'));
         if (IsBeforeVersion(1, 4, 0)) {
