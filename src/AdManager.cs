@@ -182,7 +182,7 @@ public class AdManager : MonoBehaviour {
 		}
 		// IsAdAllowed needs now minus lastAdTime to reach AD_DELAY_MINUTES. Backdating by (initial
 		// minus delay) lets the first ad come after the initial delay instead. With 0.333 and 1.3,
-		// lastAdTime sits 0.967 minutes ahead of now, so the first ad is allowed after about 20
+		// lastAdTime sits 0.967 minutes before now, so the first ad is allowed after about 20
 		// seconds.
 		lastAdTime = DateTime.UtcNow.AddMinutes(AD_INITIAL_DELAY_MINUTES - AD_DELAY_MINUTES);
 		if (Application.isEditor) {
